@@ -48,7 +48,7 @@ public class FormMain : Form
         BuildCheckRows();
 
         // MAC 수집
-        Task.Run(() =>
+        Load += (_, _) => Task.Run(() =>
         {
             string mac;
             // Any failure to read the address falls back to the all-zero form, which the label
@@ -357,7 +357,7 @@ public class FormMain : Form
         _txtName.Font = new Font("맑은 고딕", 10f);
         _txtName.Location = new Point(76, 10);
         _txtName.Name = "_txtName";
-        _txtName.PlaceholderText = "홍길동 (선택)";
+        new ToolTip().SetToolTip(_txtName, "홍길동 (선택)");
         _txtName.Size = new Size(160, 26);
         _txtName.TabIndex = 1;
 
@@ -376,7 +376,7 @@ public class FormMain : Form
         _txtContact.Font = new Font("맑은 고딕", 10f);
         _txtContact.Location = new Point(324, 10);
         _txtContact.Name = "_txtContact";
-        _txtContact.PlaceholderText = "example@email.com (선택)";
+        new ToolTip().SetToolTip(_txtContact, "example@email.com (선택)");
         _txtContact.Size = new Size(158, 26);
         _txtContact.TabIndex = 3;
 
