@@ -18,15 +18,15 @@ public static class DiagChecker
     public static CheckResult CheckOs()
     {
         var os = Environment.OSVersion;
-        if (os.Platform != PlatformID.Win32NT)
-            return new(false, $"Windows 10 이상 필요 (현재: {os.VersionString})");
-        // Without a manifest net48 reports 6.2 on Windows 10/11; the registry holds the real version.
-        using var key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion");
-        int major = key?.GetValue("CurrentMajorVersionNumber") is int m ? m : os.Version.Major;
-        string build = key?.GetValue("CurrentBuildNumber") as string ?? os.Version.Build.ToString();
-        return major >= 10
-            ? new(true, $"Windows {major} (빌드 {build})")
-            : new(false, $"Windows 10 이상 필요 (현재: {os.VersionString})");
+        if (os.Platform == PlatformID.Win32NT)
+        {
+            // Without a manifest net48 reports 6.2 on Windows 10/11; the registry holds the real version.
+            using var key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion");
+            int major = key?.GetValue("CurrentMajorVersionNumber") is int m ? m : os.Version.Major;
+            string build = key?.GetValue("CurrentBuildNumber") as string ?? os.Version.Build.ToString();
+            if (major >= 10) return new(true, $"Windows {major} (빌드 {build})");
+        }
+        return new(false, $"Windows 10 이상 필요 (현재: {os.VersionString})");
     }
 
     public static string? GetChromeVersion()
@@ -65,6 +65,7 @@ public static class DiagChecker
     {
         var size = Screen.PrimaryScreen.Bounds.Size;
         bool pass = size.Width >= 1280 && size.Height >= 720;
-        return new(pass, pass ? $"{size.Width}×{size.Height}" : $"{size.Width}×{size.Height} (1280×720 미만)");
+        string detail = $"{size.Width}×{size.Height}";
+        return new(pass, pass ? detail : $"{detail} (1280×720 미만)");
     }
 }
