@@ -72,8 +72,7 @@ public class FormMain : Form
         _rowLinks.Clear();
         _pnlChecks.Controls.Clear();
 
-        // Rows start 6 px down and are 56 px apart, so with a 570 px panel about ten rows fit
-        // before they spill past the bottom edge.
+        // Rows start 6 px down and are 56 px apart; the 290 px panel holds five rows.
         int y = 6;
         for (int i = 0; i < _diagnosticService.Items.Count; i++)
         {
@@ -407,11 +406,11 @@ public class FormMain : Form
         _pnlChecks.BorderStyle = BorderStyle.FixedSingle;
         _pnlChecks.Location = new Point(12, 154);
         _pnlChecks.Name = "_pnlChecks";
-        _pnlChecks.Size = new Size(496, 570);
+        _pnlChecks.Size = new Size(496, 290);
         _pnlChecks.TabIndex = 2;
 
         // _progress
-        _progress.Location = new Point(12, 734);
+        _progress.Location = new Point(12, 454);
         _progress.Name = "_progress";
         _progress.Size = new Size(380, 18);
         _progress.Style = ProgressBarStyle.Continuous;
@@ -422,7 +421,7 @@ public class FormMain : Form
         _lblStatus.AutoSize = false;
         _lblStatus.Font = new Font("맑은 고딕", 9f);
         _lblStatus.ForeColor = Color.FromArgb(120, 120, 120);
-        _lblStatus.Location = new Point(12, 754);
+        _lblStatus.Location = new Point(12, 474);
         _lblStatus.Name = "_lblStatus";
         _lblStatus.Size = new Size(496, 20);
         _lblStatus.Text = "";
@@ -436,7 +435,7 @@ public class FormMain : Form
         _btnStart.FlatAppearance.BorderSize = 0;
         _btnStart.Font = new Font("맑은 고딕", 11f, FontStyle.Bold);
         _btnStart.ForeColor = Color.White;
-        _btnStart.Location = new Point(12, 778);
+        _btnStart.Location = new Point(12, 498);
         _btnStart.Name = "_btnStart";
         _btnStart.Size = new Size(120, 40);
         _btnStart.TabIndex = 5;
@@ -450,7 +449,7 @@ public class FormMain : Form
         btnClose.FlatAppearance.BorderSize = 0;
         btnClose.Font = new Font("맑은 고딕", 11f);
         btnClose.ForeColor = Color.White;
-        btnClose.Location = new Point(388, 778);
+        btnClose.Location = new Point(388, 498);
         btnClose.Name = "btnClose";
         btnClose.Size = new Size(120, 40);
         btnClose.TabIndex = 6;
@@ -461,7 +460,7 @@ public class FormMain : Form
         _lblSendNote.AutoSize = false;
         _lblSendNote.Font = new Font("맑은 고딕", 8.5f);
         _lblSendNote.ForeColor = Color.FromArgb(150, 150, 150);
-        _lblSendNote.Location = new Point(12, 822);
+        _lblSendNote.Location = new Point(12, 542);
         _lblSendNote.Name = "_lblSendNote";
         _lblSendNote.Size = new Size(496, 16);
         _lblSendNote.Text = "※ 진단 결과는 라이선스 발급을 위해 개발자에게 자동으로 전송됩니다.";
@@ -472,7 +471,7 @@ public class FormMain : Form
         _pnlResult.BorderStyle = BorderStyle.FixedSingle;
         _pnlResult.Controls.Add(_lblSendMsg);
         _pnlResult.Controls.Add(_lblVerdict);
-        _pnlResult.Location = new Point(12, 842);
+        _pnlResult.Location = new Point(12, 562);
         _pnlResult.Name = "_pnlResult";
         _pnlResult.Size = new Size(496, 80);
         _pnlResult.TabIndex = 7;
@@ -499,7 +498,7 @@ public class FormMain : Form
 
         // FormMain
         BackColor       = Color.White;
-        ClientSize      = new Size(520, 936);
+        ClientSize      = new Size(520, 656);
         Controls.Add(_pnlResult);
         Controls.Add(_lblSendNote);
         Controls.Add(btnClose);

@@ -37,6 +37,8 @@ public class FormMainTests
         Assert.Equal("Chrome 없음", Row(form, 1).Detail.Text);
         Assert.Equal(new[] { false, true, false, false, false }, Enumerable.Range(0, 5).Select(i => Row(form, i).Link.Visible));
         Assert.StartsWith("⚠ 전송 실패", Find<Label>(form, "_lblSendMsg").Text);
+        // The verdict must be in sight on the smallest screen the resolution check passes.
+        Assert.InRange(form.Height, 0, 720);
 
         // A failed optional check leaves the PC fit.
         service.Items[1].Run = () => new CheckResult(true, "Chrome 120");
