@@ -163,8 +163,7 @@ public class FormMain : Form
         _rowDetails[i].Text    = check.Result?.Detail ?? "";
         _rowDetails[i].ForeColor = pass ? Color.FromArgb(60,60,60) : check.IsRequired ? FormDesign.Red : Color.DarkOrange;
         _rowLinks[i].Visible   = showLink;
-        // Progress follows the index of the check that just finished, so 3 of 8 done shows 4 only
-        // if checks complete in order.
+        // RunAllAsync finishes the checks in order, so check i done means i + 1 done.
         _progress.Value        = i + 1;
     }
 
